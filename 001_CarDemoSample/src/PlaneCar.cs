@@ -2,6 +2,7 @@ using System;
 using System.Drawing;
 
 using Engine;
+using Util = Engine.Util;
 
 namespace CarDemoSample
 {
@@ -241,7 +242,7 @@ namespace CarDemoSample
 			}
 			else
 			{
-				((GetChild("1") as Button2D)).State	= Util.ButtonState.None;
+				((GetChild("1") as Button2D)).State	= Util.ButtonState.Normal;
 			}
 			if (CarDemo.GameDefinition.GetInt("/game/cars/car2/enable") == 0)
 			{
@@ -249,7 +250,7 @@ namespace CarDemoSample
 			}
 			else
 			{
-				((GetChild("2") as Button2D)).State	= Util.ButtonState.None;
+				((GetChild("2") as Button2D)).State	= Util.ButtonState.Normal;
 			}
 			if (CarDemo.GameDefinition.GetInt("/game/cars/car3/enable") == 0)
 			{
@@ -257,7 +258,7 @@ namespace CarDemoSample
 			}
 			else
 			{
-				((GetChild("3") as Button2D)).State	= Util.ButtonState.None;
+				((GetChild("3") as Button2D)).State	= Util.ButtonState.Normal;
 			}
 			if (CarDemo.GameDefinition.GetInt("/game/cars/car4/enable") == 0)
 			{
@@ -265,7 +266,7 @@ namespace CarDemoSample
 			}
 			else
 			{
-				((GetChild("4") as Button2D)).State	= Util.ButtonState.None;
+				((GetChild("4") as Button2D)).State	= Util.ButtonState.Normal;
 			}
 		}
 		#endregion 

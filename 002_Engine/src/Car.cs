@@ -1,9 +1,5 @@
-using ODE.Bodies;
 using ODE.Geoms;
 using ODE.Joints;
-using ODE.Math;
-using ODE.Spaces;
-using ODE.Worlds;
 
 using Microsoft.DirectX;
 using Microsoft.DirectX.Direct3D;
@@ -661,6 +657,25 @@ namespace Engine
 			
 			frontWheelRadius = conf.GetFloat("/car/front/radius");
 			backWheelRadius = conf.GetFloat("/car/back/radius");
+
+			// chase camera: offsets in the car's frame, the spring that pulls the camera after
+			// the car, and the field of view in degrees that widens with speed
+			cameraDefaultTranslate = new Vector3(conf.GetFloat("/car/camera/position/x"),
+				conf.GetFloat("/car/camera/position/y"),
+				conf.GetFloat("/car/camera/position/z"));
+			cameraStartTranslate = new Vector3(conf.GetFloat("/car/camera/start/x"),
+				conf.GetFloat("/car/camera/start/y"),
+				conf.GetFloat("/car/camera/start/z"));
+			targetDefaultTranslate = new Vector3(conf.GetFloat("/car/camera/target/x"),
+				conf.GetFloat("/car/camera/target/y"),
+				conf.GetFloat("/car/camera/target/z"));
+			targetVelocity = conf.GetFloat("/car/camera/targetvelocity");
+			cameraInvMass = conf.GetFloat("/car/camera/invmass");
+			cameraSpring = conf.GetFloat("/car/camera/spring");
+			cameraSmother = conf.GetFloat("/car/camera/smother");
+			prependicularCeofficient = conf.GetFloat("/car/camera/perpendicular");
+			cameraFov = (float)(conf.GetFloat("/car/camera/fov") * Math.PI / 180.0);
+			cameraFovVelocity = conf.GetFloat("/car/camera/fovvelocity");
 
 			// sound
 

@@ -107,8 +107,8 @@ namespace Engine {
 		}
 		
 		void NearCallback(ODE.Joints.ContactInfo[] contacts, ODE.Geoms.Geom geomA, ODE.Geoms.Geom geomB) {
-			// Pairs already joined by a contact joint are skipped, so contacts are never added
-			// twice for the same pair.
+			// Bodies joined by a joint other than a contact, such as a wheel and its chassis, are
+			// skipped, so they never collide with each other.
 			if((geomA.RigidBody != null) && (geomB.RigidBody != null) && geomA.RigidBody.ConnectedTo(geomB.RigidBody, ODE.Joints.JointType.Contact))
 				return;
 			if((geomA.RigidBody == null) && (geomB.RigidBody == null)) return; // NO RIGID BODY INVOLVED!
@@ -216,6 +216,11 @@ namespace Engine {
 		}
 		
 		public Object3D FindObject(string name) {
+			// A root object of that name first, else a child of that name of a root object.
+			if(GetRootObject(name) != null) return GetRootObject(name);
+			foreach(Object3D rootObj in objects.Values) {
+				if(rootObj.GetChild(name) != null) return rootObj.GetChild(name);
+			}
 			return null;
 		}
 		

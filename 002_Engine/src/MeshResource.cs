@@ -24,7 +24,9 @@ namespace Engine
 		public void CreateFromFile(Device device, string path)
 		{
 			// проверяем, есть ли такой файл
-			if ( !File.Exists(path) )
+			// File.Exists does not follow Mono's IOMAP, so the path is tested with this platform's
+			// separator.
+			if ( !File.Exists(path.Replace('\\', Path.DirectorySeparatorChar)) )
 				return;
 		
 			// загружаем системную память

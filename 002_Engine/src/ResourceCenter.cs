@@ -161,6 +161,59 @@ namespace Engine
         }
 
         /// <summary>
+        /// Called after every reset: the screen takes the back buffer's size, and what
+        /// OnLostDevice released is built again, textures from their IDs.
+        /// </summary>
+        public void OnResetDevice(DXDevice device, SurfaceDescription backBufferDescription)
+        {
+            this.device = device;
+            screenSize = new Size(backBufferDescription.Width, backBufferDescription.Height);
+
+            foreach (MeshResource mr in meshCache.Values)
+            {
+                mr.OnResetDevice(device, backBufferDescription);
+            }
+
+            // reload textures; the keys are copied because the values change
+            foreach (TextureID key in new ArrayList(textureCache.Keys))
+            {
+                try
+                {
+                    switch (key.Type)
+                    {
+                        case ResourceType.Texture:
+                            textureCache[key] = TextureLoader.FromFile(device, key.FileName, key.Width, key.Height,
+                                key.MipLevels, key.Usage, key.Format, key.Pool, key.Filter, key.MipFilter, key.ColorKey);
+                            break;
+                        case ResourceType.CubeTexture:
+                            textureCache[key] = TextureLoader.FromCubeFile(device, key.FileName, key.Width,
+                                key.MipLevels, key.Usage, key.Format, key.Pool, key.Filter, key.MipFilter, key.ColorKey);
+                            break;
+                        case ResourceType.VolumeTexture:
+                            textureCache[key] = TextureLoader.FromVolumeFile(device, key.FileName, key.Width, key.Height,
+                                key.Depth, key.MipLevels, key.Usage, key.Format, key.Pool, key.Filter, key.MipFilter, key.ColorKey);
+                            break;
+                    }
+                }
+                catch { }
+            }
+
+            foreach (Microsoft.DirectX.Direct3D.Font f in fontCache.Values)
+            {
+                if (f != null && !f.Disposed)
+                    f.OnResetDevice();
+            }
+            foreach (DXEffect e in effectCache.Values)
+                if (e != null && !e.Disposed)
+                    e.OnResetDevice();
+            if (sprite != null)
+                sprite.OnResetDevice();
+
+            if (screenSizeChanged != null)
+                screenSizeChanged(this, EventArgs.Empty);
+        }
+
+        /// <summary>
         /// Frees or resets everything bound to the old device before a reset; fonts, effects and
         /// the sprite only release their device state and stay in the cache.
         /// </summary>
@@ -491,19 +544,19 @@ namespace Engine
             int w, int h, int mip, Usage usage, Microsoft.DirectX.Direct3D.Format format,
             Pool pool, Filter filter, Filter mipfilter, int colorkey)
         {
-            // if the file doesn't exist, return a null 
-            if (!File.Exists(path))
+            // if the file doesn't exist, return a null; File.Exists does not follow Mono's IOMAP,
+            // so the path is tested with this platform's separator
+            if (!File.Exists(path.Replace('\\', Path.DirectorySeparatorChar)))
                 return null;
 
             // see if the same file is there in the cache
             foreach (TextureID key in textureCache.Keys)
             {
-                // The lookup compares the requested width, height and format, but the stored ID
-                // holds the image's real size and format. A request made with -1 or Format.Unknown
-                // therefore does not match an earlier load, and each call adds a new entry.
+                // The stored ID holds the image's real size and format, so a request made with -1
+                // or Format.Unknown, which takes them from the file, matches any of them.
                 if (String.Compare(key.FileName, path, true) == 0 && 
-                    key.Width == w && key.Height == h && key.MipLevels == mip && 
-                    key.Usage == usage && key.Format == format && key.Pool == pool &&
+                    (w == -1 || key.Width == w) && (h == -1 || key.Height == h) && key.MipLevels == mip && 
+                    key.Usage == usage && (format == Format.Unknown || key.Format == format) && key.Pool == pool &&
                     key.Type == ResourceType.Texture)
                 {
                     key.IncrementCount();

@@ -20,6 +20,20 @@ namespace Engine
         #endregion
 
         /// <summary>
+        /// The listener lives on the primary buffer of ResourceCenter's DirectSound device, which
+        /// Init has already bound to the window.
+        /// </summary>
+        public SoundListener(IntPtr hwnd)
+        {
+            BufferDescription desc = new BufferDescription();
+            desc.PrimaryBuffer = true;
+            desc.Control3D = true;
+            Microsoft.DirectX.DirectSound.Buffer primaryBuffer = new Microsoft.DirectX.DirectSound.Buffer(desc, ResourceCenter.Instance().DirectSoundDevice);
+            applicationListener = new Listener3D(primaryBuffer);
+            listenerParameters = applicationListener.AllParameters;
+        }
+
+        /// <summary>
         /// Call this once per frame after the sounds update, so the commit applies their positions
         /// too.
         /// </summary>
