@@ -54,7 +54,9 @@ namespace Microsoft.DirectX.Direct3D
             bool plainCopy = transform.M11 == 1 && transform.M22 == 1 && transform.M12 == 0 && transform.M21 == 0;
             g.InterpolationMode = plainCopy ? InterpolationMode.NearestNeighbor : InterpolationMode.Bilinear;
             g.ResetTransform();
-            if (color.ToArgb() == Color.White.ToArgb())
+            // libgdiplus also misdraws a source region smaller than the image, so such a region is
+            // drawn from its own copy.
+            if (color.ToArgb() == Color.White.ToArgb() && src == new Rectangle(0, 0, bitmap.Width, bitmap.Height))
                 g.DrawImage(bitmap, corners, src, GraphicsUnit.Pixel);
             else
                 g.DrawImage(srcTexture.Tinted(src, color), corners, new Rectangle(Point.Empty, src.Size), GraphicsUnit.Pixel);
