@@ -39,10 +39,11 @@ namespace Tests
 			return logic;
 		}
 
-		/// <summary>Puts the car on a line of the level, heading up the first lane, for a few frames.</summary>
+		/// <summary>Puts the car on a line of the level for a few frames, heading up the first lane
+		/// but beside the computer cars' paths.</summary>
 		void Cross(float z)
 		{
-			Car.StayOnGround(0, z, 0, Matrix.Identity);
+			Car.StayOnGround(z < 100 ? -9 : -12, z, 0, Matrix.Identity);
 			game.Frames(3);
 		}
 
