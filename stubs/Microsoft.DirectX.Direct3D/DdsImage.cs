@@ -1,7 +1,8 @@
 // Part of the stand-in for Managed DirectX's D3DX texture loading: reads a DDS file's header
 // ('DDS ' magic, 124-byte header, pixel format -> Format) and decodes its top-level image into a
 // 32bpp ARGB Bitmap. Uncompressed formats are decoded through their channel masks (rows follow the
-// header's pitch); DXT1-5 blocks are expanded; any other format gives a blank image of the size.
+// header's pitch); any other format (DXT among them: no shipped file uses it) gives a blank image
+// of the size, its Format still reported.
 using System;
 using System.Drawing;
 using System.Drawing.Imaging;
@@ -107,24 +108,8 @@ namespace Microsoft.DirectX.Direct3D
         public Bitmap Decode()
         {
             int[] argb = new int[Width * Height];
-            switch (Format)
-            {
-                case Format.Dxt1:
-                    DecodeBlocks(argb, 8, false);
-                    break;
-                case Format.Dxt2:
-                case Format.Dxt3:
-                    DecodeBlocks(argb, 16, false);
-                    break;
-                case Format.Dxt4:
-                case Format.Dxt5:
-                    DecodeBlocks(argb, 16, true);
-                    break;
-                default:
-                    if ((pixelFlags & PixelFourCC) == 0 && bitCount % 8 == 0 && bitCount >= 8 && bitCount <= 32)
-                        DecodeMasked(argb);
-                    break;
-            }
+            if ((pixelFlags & PixelFourCC) == 0 && bitCount % 8 == 0 && bitCount >= 8 && bitCount <= 32)
+                DecodeMasked(argb);
 
             Bitmap bitmap = new Bitmap(Width, Height, PixelFormat.Format32bppArgb);
             BitmapData bits = bitmap.LockBits(new Rectangle(0, 0, Width, Height), ImageLockMode.WriteOnly,
@@ -183,95 +168,6 @@ namespace Microsoft.DirectX.Direct3D
                 shift++;
             uint max = mask >> shift;
             return (int)((ulong)((value & mask) >> shift) * 255 / max);
-        }
-
-        /// <summary>4x4 blocks: an optional 8-byte alpha part (explicit 4-bit, or interpolated
-        /// when interpolatedAlpha) followed by an 8-byte colour part.</summary>
-        void DecodeBlocks(int[] argb, int blockSize, bool interpolatedAlpha)
-        {
-            int blocksWide = Math.Max(1, (Width + 3) / 4);
-            int blocksHigh = Math.Max(1, (Height + 3) / 4);
-            Need(blocksWide * blocksHigh * blockSize);
-            int[] colors = new int[4];
-            int[] alphas = new int[16];
-            for (int by = 0; by < blocksHigh; by++)
-            {
-                for (int bx = 0; bx < blocksWide; bx++)
-                {
-                    int block = HeaderEnd + (by * blocksWide + bx) * blockSize;
-                    bool hasAlpha = blockSize == 16;
-                    if (hasAlpha)
-                    {
-                        if (interpolatedAlpha)
-                            ReadInterpolatedAlpha(block, alphas);
-                        else
-                            for (int i = 0; i < 16; i++)
-                                alphas[i] = ((data[block + i / 2] >> (4 * (i % 2))) & 0xf) * 17;
-                        block += 8;
-                    }
-                    ReadColors(block, colors, !hasAlpha);
-                    uint indices = BitConverter.ToUInt32(data, block + 4);
-                    for (int i = 0; i < 16; i++)
-                    {
-                        int x = bx * 4 + i % 4, y = by * 4 + i / 4;
-                        if (x >= Width || y >= Height)
-                            continue;
-                        int color = colors[(indices >> (2 * i)) & 3];
-                        if (hasAlpha)
-                            color = (color & 0xffffff) | (alphas[i] << 24);
-                        argb[y * Width + x] = color;
-                    }
-                }
-            }
-        }
-
-        void ReadColors(int block, int[] colors, bool oneBitAlpha)
-        {
-            int c0 = BitConverter.ToUInt16(data, block), c1 = BitConverter.ToUInt16(data, block + 2);
-            int r0 = (c0 >> 11) * 255 / 31, g0 = ((c0 >> 5) & 63) * 255 / 63, b0 = (c0 & 31) * 255 / 31;
-            int r1 = (c1 >> 11) * 255 / 31, g1 = ((c1 >> 5) & 63) * 255 / 63, b1 = (c1 & 31) * 255 / 31;
-            colors[0] = Argb(255, r0, g0, b0);
-            colors[1] = Argb(255, r1, g1, b1);
-            if (c0 > c1 || !oneBitAlpha)
-            {
-                colors[2] = Argb(255, (2 * r0 + r1) / 3, (2 * g0 + g1) / 3, (2 * b0 + b1) / 3);
-                colors[3] = Argb(255, (r0 + 2 * r1) / 3, (g0 + 2 * g1) / 3, (b0 + 2 * b1) / 3);
-            }
-            else
-            {
-                colors[2] = Argb(255, (r0 + r1) / 2, (g0 + g1) / 2, (b0 + b1) / 2);
-                colors[3] = 0;
-            }
-        }
-
-        void ReadInterpolatedAlpha(int block, int[] alphas)
-        {
-            int a0 = data[block], a1 = data[block + 1];
-            int[] levels = new int[8];
-            levels[0] = a0;
-            levels[1] = a1;
-            if (a0 > a1)
-            {
-                for (int i = 2; i < 8; i++)
-                    levels[i] = ((8 - i) * a0 + (i - 1) * a1) / 7;
-            }
-            else
-            {
-                for (int i = 2; i < 6; i++)
-                    levels[i] = ((6 - i) * a0 + (i - 1) * a1) / 5;
-                levels[6] = 0;
-                levels[7] = 255;
-            }
-            ulong bits = 0;
-            for (int b = 0; b < 6; b++)
-                bits |= (ulong)data[block + 2 + b] << (8 * b);
-            for (int i = 0; i < 16; i++)
-                alphas[i] = levels[(int)((bits >> (3 * i)) & 7)];
-        }
-
-        static int Argb(int a, int r, int g, int b)
-        {
-            return (a << 24) | (r << 16) | (g << 8) | b;
         }
 
         void Need(int pixelBytes)
