@@ -85,64 +85,41 @@ namespace CarDemoSample
       this.carNumber = carNumber;
       config = new Engine.XmlConfig("data\\Location" + location + "\\Level" + track + ".xml");
       int graphicsDetails = CarDemo.GameOptions.GetInt("/options/graphics", 10);
+      LevelBuilder level = new LevelBuilder(config, objects2D, objects3D);
 
-      // The level's models; those that collide get a static triangle mesh.
-      for (int i = 1; i <= config.GetNumNodes("/level/model"); i++)
-      {
-        string node = "/level/model[" + i + "]/";
-        Engine.PhysicalModel model = new Engine.PhysicalModel(config.GetString(node + "name"), config.Folder + "\\" + config.GetString(node + "mesh"));
-        if (config.GetInt(node + "collide") != 0)
-          model.CreatePhysicalMesh(1f, false);
-        AddObject3D(model);
-      }
-
-      CreateLine("start").Contacted += new EventHandler(StartContectedEventHandler);
-      CreateLine("midpoint").Contacted += new EventHandler(MidPointContectedEventHandler);
+      level.CreateModels();
+      level.CreateLine("start").Contacted += new EventHandler(StartContectedEventHandler);
+      level.CreateLine("midpoint").Contacted += new EventHandler(MidPointContectedEventHandler);
 
       car = new Engine.CarInputable("car");
-      car.Create(CarSpecFile(carNumber), graphicsDetails);
+      car.Create(LevelBuilder.CarSpecFile(carNumber), graphicsDetails);
       car.Location = location;
-      AddObject3D(car);
+      level.AddObject3D(car);
 
       for (int i = 1; i <= Math.Min(config.GetNumNodes("/level/opponent"), maxOpponents); i++)
       {
         Engine.CarAI opponent = new Engine.CarAI("opponent" + i);
-        opponent.Create(CarSpecFile(config.GetString("/level/opponent[" + i + "]/car")), graphicsDetails);
-        AddObject3D(opponent);
+        opponent.Create(LevelBuilder.CarSpecFile(config.GetString("/level/opponent[" + i + "]/car")), graphicsDetails);
+        level.AddObject3D(opponent);
       }
 
-      // Opponent 1's path, with the unit direction from each point toward the next, for the
-      // wrong-way test.
-      Engine.XmlConfig path = new Engine.XmlConfig(config.Folder + "\\" + config.GetString("/level/opponent[1]/track"));
-      int points = path.GetNumNodes("/track/point");
-      trackPoints = new Vector3[points, 2];
-      for (int i = 0; i < points; i++)
-        trackPoints[i, 0] = new Vector3(path.GetFloat("/track/point[" + (i + 1) + "]/x"), config.GetFloat("/level/car/y"), path.GetFloat("/track/point[" + (i + 1) + "]/z"));
-      for (int i = 0; i < points; i++)
-        trackPoints[i, 1] = Vector3.Normalize(trackPoints[(i + 1) % points, 0] - trackPoints[i, 0]);
+      trackPoints = level.ReadTrackPoints();
 
-      // The descriptions are the root texts that ScreenSizeChanged places; each value is a child
-      // drawn beside its description.
-      timerDesc = CreateText("race_timer_desc", CarDemo.Loc.GetString("/loc/race/time"), 20, null);
+      timerDesc = level.CreateText("race_timer_desc", CarDemo.Loc.GetString("/loc/race/time"), 20, null);
       timerDesc.Position = new Point(10, 2);
-      timerText = CreateText("race_timer", "00:00.00", 36, timerDesc);
-      speedDesc = CreateText("race_speed_desc", CarDemo.Loc.GetString("/loc/race/speed"), 20, null);
-      speedText = CreateText("race_speed", "0", 36, speedDesc);
-      positionDesc = CreateText("race_position_desc", CarDemo.Loc.GetString("/loc/race/position"), 20, null);
-      positionText = CreateText("race_position", "", 36, positionDesc);
-      lastDesc = CreateText("race_last_desc", CarDemo.Loc.GetString("/loc/race/yourtime"), 20, null);
-      lastText = CreateText("race_last", "", 36, lastDesc);
-      lapDesc = CreateText("race_lap_desc", CarDemo.Loc.GetString("/loc/race/lap"), 20, null);
-      lapText = CreateText("race_lap", "", 36, lapDesc);
+      timerText = level.CreateText("race_timer", "00:00.00", 36, timerDesc);
+      speedDesc = level.CreateText("race_speed_desc", CarDemo.Loc.GetString("/loc/race/speed"), 20, null);
+      speedText = level.CreateText("race_speed", "0", 36, speedDesc);
+      positionDesc = level.CreateText("race_position_desc", CarDemo.Loc.GetString("/loc/race/position"), 20, null);
+      positionText = level.CreateText("race_position", "", 36, positionDesc);
+      lastDesc = level.CreateText("race_last_desc", CarDemo.Loc.GetString("/loc/race/yourtime"), 20, null);
+      lastText = level.CreateText("race_last", "", 36, lastDesc);
+      lapDesc = level.CreateText("race_lap_desc", CarDemo.Loc.GetString("/loc/race/lap"), 20, null);
+      lapText = level.CreateText("race_lap", "", 36, lapDesc);
       timerText.Position = speedText.Position = new Point(0, 20);
       positionDesc.Color = positionText.Color = lastDesc.Color = lastText.Color = Color.FromArgb(0, 255, 255, 255);
 
-      Size screenSize = Engine.ResourceCenter.Instance().ScreenSize;
-      wrongWay = CreateText("race_wrongway", CarDemo.Loc.GetString("/loc/race/wrongway"), 60, null);
-      wrongWay.Format = Microsoft.DirectX.Direct3D.DrawTextFormat.Center;
-      wrongWay.Position = new Point(0, screenSize.Height / 3);
-      wrongWay.Size = new Size(screenSize.Width, 80);
-      wrongWay.Color = Color.FromArgb(0, 255, 255, 255);
+      wrongWay = level.CreateWrongWay("race_wrongway", CarDemo.Loc.GetString("/loc/race/wrongway"));
 
       Engine.ResourceCenter.Instance().ScreenSizeChanged += new EventHandler(ScreenSizeChanged);
       ScreenSizeChanged(null, EventArgs.Empty);
@@ -166,48 +143,6 @@ namespace CarDemoSample
       world.CurrentCamera = car;
       world.IsPause = false;
       RestarRace();
-    }
-
-    private void AddObject3D(Engine.Object3D object3D)
-    {
-      Engine.GameWorld.Instance().AddRootObject(object3D);
-      objects3D.Add(object3D.Name);
-    }
-
-    /// <summary>
-    /// A line across the track from the level's node of that name; it stops nothing, but
-    /// NearCallback tells it of every touch before it tests the collide bits.
-    /// </summary>
-    private Engine.PhysicalModel CreateLine(string name)
-    {
-      string node = "/level/" + name + "/";
-      Engine.PhysicalModel line = new Engine.PhysicalModel(name);
-      line.CreatePhysicalBox(1f, config.GetFloat(node + "width"), config.GetFloat(node + "height"), config.GetFloat(node + "depth"), false);
-      line.Translate = new Vector3(config.GetFloat(node + "x"), config.GetFloat(node + "y"), config.GetFloat(node + "z"));
-      line.CollideBits = 0;
-      AddObject3D(line);
-      return line;
-    }
-
-    private static string CarSpecFile(string carNumber)
-    {
-      return "data\\Cars\\Car" + carNumber + "\\car.xml";
-    }
-
-    private Engine.Text2D CreateText(string name, string text, int fontSize, Engine.Object2D description)
-    {
-      Engine.Text2D text2D = new Engine.Text2D(name, text, "Impact", fontSize, 0, Microsoft.DirectX.Direct3D.FontWeight.Normal);
-      if (description == null)
-      {
-        Engine.GameWorld.Instance().AddObject2D(text2D);
-        objects2D.Add(name);
-      }
-      else
-      {
-        text2D.Position = new Point(120, -12);
-        description.AddChild(text2D);
-      }
-      return text2D;
     }
 
     private static Engine.CarAI GetOpponent(int opponentNumber)

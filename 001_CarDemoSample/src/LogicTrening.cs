@@ -110,65 +110,38 @@ namespace CarDemoSample
 			this.carNumber		= carNumber;
 			config				= new XmlConfig("data\\Location" + location + "\\Level" + track + ".xml");
 
-			// the level's models; those that collide get a static triangle mesh
-			for (int i = 1; i <= config.GetNumNodes("/level/model"); i++)
-			{
-				string node			= "/level/model[" + i + "]/";
-				PhysicalModel model	= new PhysicalModel(config.GetString(node + "name"), config.Folder + "\\" + config.GetString(node + "mesh"));
-				if (config.GetInt(node + "collide") != 0)
-				{
-					model.CreatePhysicalMesh(1f, false);
-				}
-				AddObject3D(model);
-			}
+			LevelBuilder level	= new LevelBuilder(config, objects2D, objects3D);
 
-			CreateLine("start").Contacted		+= new EventHandler(StartContectedEventHandler);
-			CreateLine("midpoint").Contacted	+= new EventHandler(MidPointContectedEventHandler);
+			level.CreateModels();
+			level.CreateLine("start").Contacted		+= new EventHandler(StartContectedEventHandler);
+			level.CreateLine("midpoint").Contacted	+= new EventHandler(MidPointContectedEventHandler);
 
 			car					= new CarInputable("car");
-			car.Create("data\\Cars\\Car" + carNumber + "\\car.xml", CarDemo.GameOptions.GetInt("/options/graphics", 10));
+			car.Create(LevelBuilder.CarSpecFile(carNumber), CarDemo.GameOptions.GetInt("/options/graphics", 10));
 			car.Location		= location;
-			AddObject3D(car);
+			level.AddObject3D(car);
 			car.StayOnGround(config.GetFloat("/level/car/x"), config.GetFloat("/level/car/z"), config.GetFloat("/level/car/y"),
 				Matrix.RotationYawPitchRoll(config.GetFloat("/level/car/rotx"), config.GetFloat("/level/car/roty"), config.GetFloat("/level/car/rotz")));
 			car.ActiveInput		= true;
 
-			#region WrongWay
-			// the computer cars' path, with the unit direction from each point toward the next
-			XmlConfig path		= new XmlConfig(config.Folder + "\\" + config.GetString("/level/opponent[1]/track"));
-			int points			= path.GetNumNodes("/track/point");
-			trackPoints			= new Vector3[points, 2];
-			for (int i = 0; i < points; i++)
-			{
-				trackPoints[i,0]	= new Vector3(path.GetFloat("/track/point[" + (i + 1) + "]/x"), config.GetFloat("/level/car/y"), path.GetFloat("/track/point[" + (i + 1) + "]/z"));
-			}
-			for (int i = 0; i < points; i++)
-			{
-				trackPoints[i,1]	= Vector3.Normalize(trackPoints[(i + 1) % points, 0] - trackPoints[i,0]);
-			}
-			#endregion
+			trackPoints			= level.ReadTrackPoints();
 
-			// descriptions are the root texts ScreenSizeChanged places; each value is their child
-			timerDesc			= CreateText("trening_timer_desc", CarDemo.Loc.GetString("/loc/training/time"), 20, null);
+			timerDesc			= level.CreateText("trening_timer_desc", CarDemo.Loc.GetString("/loc/training/time"), 20, null);
 			timerDesc.Position	= new Point(10, 2);
-			timerText			= CreateText("trening_timer", "00:00.00", 36, timerDesc);
-			speedDesc			= CreateText("trening_speed_desc", CarDemo.Loc.GetString("/loc/training/speed"), 20, null);
-			speedText			= CreateText("trening_speed", "0", 36, speedDesc);
+			timerText			= level.CreateText("trening_timer", "00:00.00", 36, timerDesc);
+			speedDesc			= level.CreateText("trening_speed_desc", CarDemo.Loc.GetString("/loc/training/speed"), 20, null);
+			speedText			= level.CreateText("trening_speed", "0", 36, speedDesc);
 			timerText.Position	= speedText.Position	= new Point(0, 20);
-			lastDesc			= CreateText("trening_last_desc", CarDemo.Loc.GetString("/loc/training/last"), 20, null);
-			lastText			= CreateText("trening_last", "", 36, lastDesc);
-			bestDesc			= CreateText("trening_best_desc", CarDemo.Loc.GetString("/loc/training/best"), 20, null);
-			bestText			= CreateText("trening_best", "", 36, bestDesc);
-			recordDesc			= CreateText("trening_record_desc", CarDemo.Loc.GetString("/loc/training/record"), 20, null);
-			recordText			= CreateText("trening_record", "", 36, recordDesc);
+			lastDesc			= level.CreateText("trening_last_desc", CarDemo.Loc.GetString("/loc/training/last"), 20, null);
+			lastText			= level.CreateText("trening_last", "", 36, lastDesc);
+			bestDesc			= level.CreateText("trening_best_desc", CarDemo.Loc.GetString("/loc/training/best"), 20, null);
+			bestText			= level.CreateText("trening_best", "", 36, bestDesc);
+			recordDesc			= level.CreateText("trening_record_desc", CarDemo.Loc.GetString("/loc/training/record"), 20, null);
+			recordText			= level.CreateText("trening_record", "", 36, recordDesc);
 			lastDesc.Color		= lastText.Color	= Color.FromArgb(0, 255, 255, 255);
 			bestText.Color		= recordText.Color	= Color.FromArgb(alphaTimers, 255, 255, 255);
 
-			wrongWay			= CreateText("trening_wrongway", CarDemo.Loc.GetString("/loc/training/wrongway"), 60, null);
-			wrongWay.Format		= DrawTextFormat.Center;
-			wrongWay.Position	= new Point(0, ResourceCenter.Instance().ScreenSize.Height / 3);
-			wrongWay.Size		= new Size(ResourceCenter.Instance().ScreenSize.Width, 80);
-			wrongWay.Color		= Color.FromArgb(0, 255, 255, 255);
+			wrongWay			= level.CreateWrongWay("trening_wrongway", CarDemo.Loc.GetString("/loc/training/wrongway"));
 
 			ResourceCenter.Instance().ScreenSizeChanged		+= new EventHandler(ScreenSizeChanged);
 			ScreenSizeChanged(null, EventArgs.Empty);
@@ -186,46 +159,6 @@ namespace CarDemoSample
 
 			GameWorld.Instance().CurrentCamera	= car;
 			GameWorld.Instance().IsPause		= false;
-		}
-		#endregion
-		#region AddObject3D
-		private void AddObject3D(Object3D obj)
-		{
-			GameWorld.Instance().AddRootObject(obj);
-			objects3D.Add(obj.Name);
-		}
-		#endregion
-		#region CreateLine
-		/// <summary>
-		/// A line across the track that stops nothing; NearCallback tells it of every touch before
-		/// it tests the collide bits.
-		/// </summary>
-		private PhysicalModel CreateLine(string name)
-		{
-			string node			= "/level/" + name + "/";
-			PhysicalModel line	= new PhysicalModel(name);
-			line.CreatePhysicalBox(1f, config.GetFloat(node + "width"), config.GetFloat(node + "height"), config.GetFloat(node + "depth"), false);
-			line.Translate		= new Vector3(config.GetFloat(node + "x"), config.GetFloat(node + "y"), config.GetFloat(node + "z"));
-			line.CollideBits	= 0;
-			AddObject3D(line);
-			return line;
-		}
-		#endregion
-		#region CreateText
-		private Text2D CreateText(string name, string text, int fontSize, Object2D description)
-		{
-			Text2D text2D		= new Text2D(name, text, "Impact", fontSize, 0, FontWeight.Normal);
-			if (description == null)
-			{
-				GameWorld.Instance().AddObject2D(text2D);
-				objects2D.Add(name);
-			}
-			else
-			{
-				text2D.Position	= new Point(120, -12);
-				description.AddChild(text2D);
-			}
-			return text2D;
 		}
 		#endregion
 
