@@ -41,7 +41,7 @@ namespace Tests
 			Framework.SetWndProcCallback(Game.OnMsgProc);
 			Framework.SetCallbackInterface(Game);
 			Framework.Initialize(false, false, false);
-			Framework.CreateWindow("Cart Mania");
+			Framework.CreateWindow("tests");
 			Hook(Framework.Window, "KeyDown", "OnKeyEvent");
 			Framework.CreateDevice(0, false, 1024, 768, Game);
 			ResourceCenter.Instance().Init(Framework.Window.Handle);
