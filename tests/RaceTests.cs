@@ -95,23 +95,32 @@ namespace Tests
 		}
 
 		[Fact]
-		public void AComputerCarDrivesItsPathOverTheStartLine()
+		public void EveryComputerCarDrivesItsPathRoundOverTheStartLine()
 		{
 			Load(new LogicRace());
-			CarAI opponent = GameWorld.Instance().GetRootObject("opponent1") as CarAI;
-			bool passedStart = false;
+			CarAI[] opponents = new CarAI[3];
+			for (int i = 0; i < opponents.Length; i++)
+				opponents[i] = GameWorld.Instance().GetRootObject("opponent" + (i + 1)) as CarAI;
+			// 0 on the grid, 1 over the start line, 2 round the far end and down the second lane, 3 over the start line again
+			int[] stage = new int[opponents.Length];
 			(GameWorld.Instance().GetRootObject("start") as PhysicalModel).Contacted += delegate(object sender, EventArgs e)
 			{
 				Object3D root = sender as Object3D;
 				while (root.Parent != null)
 					root = root.Parent;
-				passedStart |= root == opponent;
+				int i = Array.IndexOf(opponents, root);
+				if (i >= 0 && stage[i] % 2 == 0)
+					stage[i]++;
 			};
-			Assert.True(game.FramesUntil(() => opponent.State == CarAI.CarAIState.Race, 10));
-			Assert.True(game.FramesUntil(() => passedStart, 5));
-			// up the first lane, round the far end and back down the second
-			Assert.True(game.FramesUntil(() => opponent.Translate.Z > 150, 30));
-			Assert.True(game.FramesUntil(() => opponent.Translate.X > 20 && opponent.Translate.Z < 120, 30));
+			Assert.True(game.FramesUntil(() => opponents[0].State == CarAI.CarAIState.Race, 10));
+			bool lapped = game.FramesUntil(delegate
+			{
+				for (int i = 0; i < opponents.Length; i++)
+					if (stage[i] == 1 && opponents[i].Translate.X > 20 && opponents[i].Translate.Z < 120)
+						stage[i] = 2;
+				return Array.TrueForAll(stage, s => s == 3);
+			}, 60);
+			Assert.True(lapped, "stages " + string.Join(", ", stage));
 		}
 
 		[Fact]
