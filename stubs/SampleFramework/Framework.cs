@@ -115,8 +115,9 @@ namespace Microsoft.Samples.DirectX.UtilityToolkit
                 DeviceReset(this, new DeviceEventArgs(device, backBuffer));
         }
 
-        /// <summary>Runs the window's messages and the frames (at most 60 a second) until the
-        /// window closes or the framework is disposed; a closed window disposes the framework.</summary>
+        /// <summary>Runs the window's messages and the frames (each at least 1/60 s after the one
+        /// before, as when Present waits for the display's refresh) until the window closes or the
+        /// framework is disposed; a closed window disposes the framework.</summary>
         public void MainLoop()
         {
             if (window == null || device == null)
@@ -125,12 +126,18 @@ namespace Microsoft.Samples.DirectX.UtilityToolkit
             double last = 0;
             while (!Ended)
             {
-                double start = clock.Elapsed.TotalSeconds;
                 Application.DoEvents();
                 if (Ended)
                     break;
 
+                // Even steps: the game's physics springs depend on the step size, and a short frame
+                // right after a long one throws the cars.
                 double now = clock.Elapsed.TotalSeconds;
+                while (now < last + FrameSeconds)
+                {
+                    Thread.Sleep(Math.Max(1, (int)((last + FrameSeconds - now) * 1000)));
+                    now = clock.Elapsed.TotalSeconds;
+                }
                 float elapsed = (float)(now - last);
                 last = now;
                 if (frameCallback != null)
@@ -143,10 +150,6 @@ namespace Microsoft.Samples.DirectX.UtilityToolkit
                         break;
                 }
                 device.Present();
-
-                int rest = (int)((start + FrameSeconds - clock.Elapsed.TotalSeconds) * 1000);
-                if (rest > 0)
-                    Thread.Sleep(rest);
             }
             Dispose();
         }
