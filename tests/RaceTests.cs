@@ -172,11 +172,14 @@ namespace Tests
 			Assert.True(wrongWay.Color.A > 0);
 		}
 
-		[Fact]
-		public void EscapeInARaceOpensThePauseMenuAndContinueResumesTheCountdown()
+		/// <summary>After one frame the first countdown plane still fades in; after ten it fades out.</summary>
+		[Theory]
+		[InlineData(1)]
+		[InlineData(10)]
+		public void EscapeInARaceOpensThePauseMenuAndContinueResumesTheCountdown(int framesBeforeEscape)
 		{
 			Load(new LogicRace());
-			game.Frames(10);
+			game.Frames(framesBeforeEscape);
 			game.Key(Keys.Escape, true);
 			Plane2D raceMenu = GameFixture.Plane("plane_racemenu");
 			Assert.True(game.FramesUntil(() => raceMenu.Status == Plane2D.OnStatus, 2));

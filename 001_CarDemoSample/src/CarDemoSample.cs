@@ -72,10 +72,8 @@ namespace CarDemoSample
 
 			// back
 			button = new Button2D( "race", "data\\gui\\BT_back.dds" );
-			// The back button uses the title's width for its x position, so it lines up with the
-			// title rather than being centred by its own width. It sits 20 pixels above the bottom
-			// edge.
-			button.Position = new Point( (int)( ( this.Size.Width - locationsTitle.Size.Width ) * 0.5f ), this.Size.Height - button.Size.Height - 20 );
+			// The back button is centred by its own width and sits 20 pixels above the bottom edge.
+			button.Position = new Point( (int)( ( this.Size.Width - button.Size.Width ) * 0.5f ), this.Size.Height - button.Size.Height - 20 );
 			button.SoundOver = new SoundEffect( "data\\sound\\buttonover.wav" );
 			button.SoundClick = new SoundEffect( "data\\sound\\buttonclick.wav" );
 			this.AddChild( button );
@@ -437,9 +435,7 @@ namespace CarDemoSample
 
 			// back
 			Button2D button = new Button2D( "race", "data\\gui\\BT_back.dds" );
-			// Positioned by the title's width, as on the location plane, so the back button lines
-			// up under the title.
-			button.Position = new Point( (int)( ( this.Size.Width - optionsTitle.Size.Width ) * 0.5f ), this.Size.Height - button.Size.Height - 20 );
+			button.Position = new Point( (int)( ( this.Size.Width - button.Size.Width ) * 0.5f ), this.Size.Height - button.Size.Height - 20 );
 			button.SoundOver = new SoundEffect( "data\\sound\\buttonover.wav" );
 			button.SoundClick = new SoundEffect( "data\\sound\\buttonclick.wav" );
 			this.AddChild( button );

@@ -156,6 +156,11 @@ namespace CarDemoSample
       plane.Speed = 1f;
       plane.Hide();
 
+      // A plane that finishes while the race menu pauses the countdown leaves the counter at -2,
+      // so closing the menu restarts the countdown instead of the race starting behind it.
+      if (startCounter == -2)
+        return;
+
       // The counter runs 3, 2, 1, 0; the plane that finishes after 0 starts the race instead of
       // beeping.
       if (--startCounter < 0)

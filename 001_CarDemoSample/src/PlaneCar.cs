@@ -144,9 +144,7 @@ namespace CarDemoSample
 
 			//BT_back
 			button						= new Button2D("race", "data\\gui\\BT_back.dds");
-			// The X uses the title width, not the button's own width, so it is centred only when
-			// both are the same width.
-			button.Position				= new Point((int)((Size.Width - graph.Size.Width) * 0.5f), Size.Height - button.Size.Height - 20);
+			button.Position				= new Point((int)((Size.Width - button.Size.Width) * 0.5f), Size.Height - button.Size.Height - 20);
 			button.SoundOver			= new SoundEffect("data\\sound\\buttonover.wav");
 			button.SoundClick			= new SoundEffect("data\\sound\\buttonclick.wav");
 			AddChild(button);

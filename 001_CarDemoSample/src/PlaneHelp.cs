@@ -45,8 +45,7 @@ namespace CarDemoSample
 
 			//BT_back
 			Button2D button				= new Button2D("race", "data\\gui\\BT_back.dds");
-			// Centred using the title width, not the button width.
-			button.Position				= new Point((int)((Size.Width - graph.Size.Width) * 0.5f), Size.Height - button.Size.Height - 20);
+			button.Position				= new Point((int)((Size.Width - button.Size.Width) * 0.5f), Size.Height - button.Size.Height - 20);
 			button.SoundOver			= new SoundEffect("data\\sound\\buttonover.wav");
 			button.SoundClick			= new SoundEffect("data\\sound\\buttonclick.wav");
 			AddChild(button);

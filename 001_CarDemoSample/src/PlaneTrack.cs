@@ -53,7 +53,7 @@ namespace CarDemoSample
 
 			//BT_back
 			Button2D back				= new Button2D("back", "data\\gui\\BT_back.dds");
-			back.Position				= new Point((int)((Size.Width - graph.Size.Width) * 0.5f), Size.Height - back.Size.Height - 20);
+			back.Position				= new Point((int)((Size.Width - back.Size.Width) * 0.5f), Size.Height - back.Size.Height - 20);
 			back.SoundOver				= new SoundEffect("data\\sound\\buttonover.wav");
 			back.SoundClick				= new SoundEffect("data\\sound\\buttonclick.wav");
 			AddChild(back);
