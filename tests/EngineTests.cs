@@ -44,6 +44,20 @@ namespace Tests
 			}
 		}
 
+		class RenderProbe : Object3D, IRenderable
+		{
+			public Matrix Drawn;
+
+			public RenderProbe(string name) : base(name)
+			{
+			}
+
+			public void Render(Device device, float range, uint materialsType)
+			{
+				Drawn = Matrix;
+			}
+		}
+
 		[Fact]
 		public void PlaneShowsAndHidesThroughEachEffectRaisingItsEvents()
 		{
@@ -227,6 +241,7 @@ namespace Tests
 			try
 			{
 				Assert.Null(resources.CreateTextureFromFile(Path.Combine(dir, "missing.dds")));
+				Assert.Throws<FileNotFoundException>(() => resources.CreateMeshFromFile(Path.Combine(dir, "missing.x")));
 				TextureID texture = resources.CreateTextureFromFile(textureFile);
 				Assert.Same(texture, resources.CreateTextureFromFile(textureFile));
 				Assert.Equal(2, texture.Count);
@@ -266,6 +281,24 @@ namespace Tests
 		}
 
 		[Fact]
+		public void ASoundThatFailedToLoadStaysSilentAndAnAbsolutePositionTurnsOn3D()
+		{
+			Object3D quiet = new Object3D("eng_quiet");
+			quiet.Sound = new SoundEffect("data\\sound\\missing.wav");
+			quiet.Dispose();
+
+			SoundEffect crash = new SoundEffect("data\\Cars\\Car1\\crash.wav");
+			crash.Mode = SoundEffect.AbsolutePosition;
+			crash.Position = new Vector3(1, 2, 3);
+			crash.Play();
+			Microsoft.DirectX.DirectSound.Buffer3D buffer = (Microsoft.DirectX.DirectSound.Buffer3D)typeof(SoundEffect)
+				.GetField("soundBuffer3D", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(crash);
+			Assert.Equal(Microsoft.DirectX.DirectSound.Mode3D.Normal, buffer.Mode);
+			Assert.Equal(new Vector3(1, 2, 3), buffer.Position);
+			crash.Dispose();
+		}
+
+		[Fact]
 		public void UpdateCapsTheStepSkipsObjectsInPauseAndRampsTheVolume()
 		{
 			StepProbe probe = new StepProbe("eng_probe");
@@ -298,6 +331,25 @@ namespace Tests
 				world.SoundEffectsDestVolume = destVolume;
 				world.RemoveRootObject("eng_probe");
 			}
+		}
+
+		[Fact]
+		public void AGroupWithoutAMeshDrawsItsChildWhereItMovedAndTheCameraSeesFromItsPlace()
+		{
+			Model group = new Model("eng_group");
+			RenderProbe child = new RenderProbe("eng_group_child");
+			group.AddChild(child);
+			group.Translate = new Vector3(5, 0, 0);
+			group.Render(world.Device, 0, uint.MaxValue);
+			Assert.Equal(Matrix.Translation(5, 0, 0), child.Drawn);
+
+			Camera camera = new Camera("eng_camera");
+			camera.Rotation = Matrix.RotationY(0.5f);
+			camera.Translate = new Vector3(1, 2, 3);
+			// A point one unit ahead of the camera is seen straight ahead.
+			Vector3 ahead = Vector3.TransformCoordinate(new Vector3(0, 0, 1), camera.Matrix);
+			Vector3 seen = Vector3.TransformCoordinate(ahead, camera.GetViewMatrix(0, 0));
+			Assert.True((seen - new Vector3(0, 0, 1)).Length() < 1e-4f, "seen at " + seen);
 		}
 
 		[Fact]
@@ -340,6 +392,19 @@ namespace Tests
 				emiter.Productivity = 0;
 				game.Frames(10);
 				Assert.Equal(0, (int)count.GetValue(emiter));
+
+				// Particles living past LifeTime, from the margin, keep a high alpha, not a wrapped one.
+				emiter.AnimatedAlpha = true;
+				emiter.Color = Color.FromArgb(250, 255, 255, 255).ToArgb();
+				emiter.LifeTime = 3f;
+				emiter.LifeTimeMargin = 3f;
+				emiter.Productivity = 100;
+				game.Frames(3);
+				emiter.Render(world.Device, 0, uint.MaxValue);
+				CustomVertex.PositionColored[] drawn = (CustomVertex.PositionColored[])typeof(ParticleEmiter)
+					.GetField("verticies", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(emiter);
+				for (int i = 0; i < (int)count.GetValue(emiter); i++)
+					Assert.True((uint)drawn[i].Color >> 24 > 200, "alpha " + ((uint)drawn[i].Color >> 24));
 			}
 			finally
 			{

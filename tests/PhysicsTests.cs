@@ -93,6 +93,8 @@ namespace Tests
 				Assert.NotEmpty(senders);
 				Assert.All(senders, s => Assert.Same(through, s));
 				Assert.True(through.Translate.Y < -2, "stopped at " + through.Translate.Y);
+				// A model never given a shape has nothing to free.
+				new PhysicalModel("phys_shapeless").Dispose();
 			}
 			finally
 			{
@@ -116,6 +118,28 @@ namespace Tests
 				Assert.True(box.Translate.Y < 19, "did not fall: " + box.Translate.Y);
 				Near(Matrix.RotationY(0.7f), box.Rotation);
 				Near(Matrix.RotationY(0.7f) * Matrix.Translation(box.Translate), box.Matrix);
+			}
+			finally
+			{
+				RemoveAll();
+			}
+		}
+
+		[Fact]
+		public void CappedCylinderRollsDownASlopeAboutItsAxis()
+		{
+			try
+			{
+				PhysicalModel slope = Box("phys_slope", 30, 1, 10, false, new Vector3(3000, 0, 0));
+				slope.Rotation = Matrix.RotationZ(-0.35f);
+				// Lying across the slope, along z; a solid roller gains about two thirds of a sliding speed.
+				PhysicalModel roller = new PhysicalModel("phys_roller");
+				roller.CreatePhysicalCylinder(1f, 0.5f, 3f, true);
+				roller.Translate = new Vector3(2990, 5, 0);
+				GameWorld.Instance().AddRootObject(roller);
+				added.Add(roller);
+				game.Frames(60);
+				Assert.True(roller.OdeBody.Velocity.Length() > 3, "speed " + roller.OdeBody.Velocity.Length());
 			}
 			finally
 			{
@@ -176,6 +200,23 @@ namespace Tests
 				Assert.True(car.WheelCurrentAngle > 0.3f, "wheels at " + car.WheelCurrentAngle);
 				Assert.True(car.Direction.X < -0.1f, "direction " + car.Direction);
 				Assert.True(car.Translate.X < start.X, "moved " + (car.Translate - start));
+
+				// Up while Down still brakes drives on: the brake leaves no wheel locked.
+				float braked;
+				try
+				{
+					game.Key(Keys.Down, true);
+					game.Frames(5);
+					braked = car.Velocity.Length();
+					game.Key(Keys.Up, true);
+					game.Frames(25);
+				}
+				finally
+				{
+					game.Key(Keys.Up, false);
+					game.Key(Keys.Down, false);
+				}
+				Assert.True(car.Velocity.Length() > braked + 1, "speed " + braked + " then " + car.Velocity.Length());
 			}
 			finally
 			{

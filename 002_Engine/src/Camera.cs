@@ -78,12 +78,12 @@ namespace Engine
 		}
 
 		/// <summary>
-		/// The view matrix is the object's own matrix.
+		/// The view matrix is the inverse of the object's own matrix, so the world is seen from
+		/// where the camera stands.
 		/// </summary>
 		public Matrix GetViewMatrix(double time, float dT)
 		{
-			// Returns the object's world matrix unchanged, not its inverse.
-			return Matrix;
+			return Matrix.Invert(Matrix);
 		}
 
 		public Matrix GetProjMatrix(double time, float dT)

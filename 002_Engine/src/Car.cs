@@ -72,7 +72,8 @@ namespace Engine
 			}
 			set
 			{
-				BuildPhysic(Translate, value);
+				// Translate is the chassis centre, and BuildPhysic takes its bottom.
+				BuildPhysic(Translate - new Vector3(0, conf.GetFloat("/car/chassis/height") * 0.5f, 0), value);
 				HasMoved = true;
 			}
 		}

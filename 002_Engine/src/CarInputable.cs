@@ -36,6 +36,9 @@ namespace Engine {
 				backLeftAxel.Velocity2 = maxWheelSpeed;
 				backRightAxel.MaxForce2 = power;
 				backLeftAxel.MaxForce2 = power;
+				// Front axles are freed, as a brake with Down may have left them locked.
+				frontRightAxel.MaxForce2 = 0;
+				frontLeftAxel.MaxForce2 = 0;
 			}
 			else if (state[Key.DownArrow] == true) {
 				// Down brakes all four wheels only while the car still moves forward (heading

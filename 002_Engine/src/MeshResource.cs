@@ -25,9 +25,10 @@ namespace Engine
 		{
 			// проверяем, есть ли такой файл
 			// File.Exists does not follow Mono's IOMAP, so the path is tested with this platform's
-			// separator.
+			// separator. A missing file is a load failure, as no mesh and no materials could be
+			// drawn.
 			if ( !File.Exists(path.Replace('\\', Path.DirectorySeparatorChar)) )
-				return;
+				throw new FileNotFoundException("Mesh file not found.", path);
 		
 			// загружаем системную память
 			GraphicsStream adjacency;

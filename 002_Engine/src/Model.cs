@@ -138,13 +138,14 @@ namespace Engine
 			if ( !Visible )
 				return;
 
-			if ( meshID == null)
-				return;
-
-			// The world transform is set before the mesh is drawn. Each child sets its own again,
-			// so the parent's matrix is not inherited here.
-			device.Transform.World = Matrix;
-			ResourceCenter.Instance().RenderMesh(meshID, range, materialsType);
+			// A model without a mesh draws nothing itself but still draws its children.
+			if ( meshID != null)
+			{
+				// The world transform is set before the mesh is drawn. Each child sets its own
+				// again, so the parent's matrix is not inherited here.
+				device.Transform.World = Matrix;
+				ResourceCenter.Instance().RenderMesh(meshID, range, materialsType);
+			}
 			
 			// рендерим детей
 			foreach (Object3D item in children.Values)

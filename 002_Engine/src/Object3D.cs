@@ -192,6 +192,7 @@ namespace Engine
 			translate = Vector3.Empty;
 			rotation = Matrix.Identity;
 			scaling = Matrix.Identity;
+			customMatrix = Matrix.Identity;
 			matrix = Matrix.Identity;
 
 			parent = null;

@@ -234,7 +234,8 @@ namespace Engine
 			// чтобы не вылетело с переполнением, ограничиваем кол-во циклов по кол-ву частиц.
 			int i2=0;
 			// The base alpha is the top byte of Color. With AnimatedAlpha on, it fades in step
-			// with the life left: an alpha of 200 at half life gives 100.
+			// with the life left: an alpha of 200 at half life gives 100. Life beyond LifeTime, from
+			// the margin, raises it, but never past 255.
 			byte alpha = (byte)(this.Color >> 24);
 			for(int i=0; i<MaxParticles; i++)
 			{
@@ -245,7 +246,7 @@ namespace Engine
 					if (this.AnimatedAlpha)
 					{
 						verticies[i2].Color &= 0x00ffffff;
-						verticies[i2].Color |= ((int)(alpha*(particles[i].lifeTime/LifeTime)))<<24;
+						verticies[i2].Color |= ((int)(Math.Min(255f, alpha*(particles[i].lifeTime/LifeTime))))<<24;
 					}
 					i2++;
 				}

@@ -211,7 +211,8 @@ namespace Engine
 
             // Creates ODE body
             body = new Body(GameWorld.Instance().OdeWorld);
-            body.Mass = Mass.CappedCylinderTotal(mass, 1, radius, length);
+            // Direction 3 is the z axis, along which the capped cylinder geom lies.
+            body.Mass = Mass.CappedCylinderTotal(mass, 3, radius, length);
 
             // Creates ODE capped cylinder geom
             geom = new CappedCylinder(radius, length);
@@ -493,8 +494,11 @@ namespace Engine
         public override void Dispose()
         {
             base.Dispose();
-            // Runs after the base Dispose.
-            this.DisposePhysical();
+            // Runs after the base Dispose; a model never given a shape has nothing to free.
+            if (geom != null)
+            {
+                this.DisposePhysical();
+            }
         }
 
         // Implements IDynamic

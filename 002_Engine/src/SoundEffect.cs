@@ -54,10 +54,11 @@ namespace Engine
             } 
         }
         /// <summary>
-        /// Both distance properties pass straight to the 3D buffer and throw if loading failed.
+        /// Both distance properties pass straight to the 3D buffer; reading them throws if loading
+        /// failed, and setting them then does nothing.
         /// </summary>
-        public float MinDistance { get { return soundBuffer3D.MinDistance; } set { soundBuffer3D.MinDistance = value; } }
-        public float MaxDistance { get { return soundBuffer3D.MaxDistance; } set { soundBuffer3D.MaxDistance = value; } }
+        public float MinDistance { get { return soundBuffer3D.MinDistance; } set { if (soundBuffer3D != null) soundBuffer3D.MinDistance = value; } }
+        public float MaxDistance { get { return soundBuffer3D.MaxDistance; } set { if (soundBuffer3D != null) soundBuffer3D.MaxDistance = value; } }
 
         /// <summary>
         /// Volume for all sounds
@@ -91,8 +92,10 @@ namespace Engine
         public virtual Object3D Source { 
             get { return source; } 
             // A null source disables 3D processing, so Update stops copying the source position.
+            // A sound that failed to load only keeps the source.
             set { 
                 source = value;
+                if (soundBuffer3D == null) return;
                 if (source == null) soundBuffer3D.Mode = Mode3D.Disable;
                 else soundBuffer3D.Mode = Mode3D.Normal;
             } 
@@ -178,8 +181,8 @@ namespace Engine
         #region sound controls
         public void Play()
         {
-            // don't play if already playing or about to play
-            if (soundBuffer.Status.Playing && soundBuffer.PlayPosition < 30000) return;
+            // don't play if already playing or about to play, or if the file failed to load
+            if (soundBuffer == null || soundBuffer.Status.Playing && soundBuffer.PlayPosition < 30000) return;
 
             BufferPlayFlags flags;
             if (looping) flags = BufferPlayFlags.Looping; 
@@ -223,6 +226,10 @@ namespace Engine
                     if (maxFreq - minFreq > 0)
                         soundBuffer.Frequency = minFreq + (int)((maxFreq - minFreq) * currentFreq);
                 }
+
+                // An absolute position needs no source, so it turns 3D processing on.
+                if (Mode == AbsolutePosition)
+                    soundBuffer3D.Mode = Mode3D.Normal;
 
                 // Needs a non-null source whenever 3D is enabled. Otherwise the exception is
                 // swallowed and the position is not set.
