@@ -834,9 +834,8 @@ namespace Engine
 
 			// Slip estimate: the gap between body speed and rolling speed, plus a term from the
 			// sine of the angle between velocity and heading. It uses the back-left wheel's spin
-			// times the front radius. When it exceeds slideMinLimit, tyre marks and the skid sound
-			// start.
-			slideValue = 1.1f*Math.Abs(velocityLen - angularVelocityLen * frontWheelRadius) + (float)Math.Sin(velocityAngle - carDirAngle) * 0.8f;
+			// times its radius. When it exceeds slideMinLimit, tyre marks and the skid sound start.
+			slideValue = 1.1f*Math.Abs(velocityLen - angularVelocityLen * backWheelRadius) + (float)Math.Sin(velocityAngle - carDirAngle) * 0.8f;
 
 			// normalize direction
 			if (angleCurrent < angleDestination)

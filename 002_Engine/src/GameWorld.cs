@@ -436,23 +436,23 @@ namespace Engine {
 				currentLogic.OnMsgProc(hWnd, msg, wParam, lParam, ref noFurtherProcessing);
 			}
 			foreach(Object3D rootObj in objects.Values) {
+				// Once a handler, the logic's included, sets noFurtherProcessing, no later object
+				// receives the message.
+				if(noFurtherProcessing) {
+					break;
+				}
 				IInputable input = rootObj as IInputable;
 				if(input != null && input.ActiveInput == true) {
 					input.OnMsgProc(hWnd, msg, wParam, lParam, ref noFurtherProcessing);
-				}
-				// Once a handler sets noFurtherProcessing, the remaining objects in that
-				// collection are skipped.
-				if(noFurtherProcessing) {
-					break;
 				}
 			}
 			foreach(Object2D rootObj in objects2D.Values) {
+				if(noFurtherProcessing) {
+					break;
+				}
 				IInputable input = rootObj as IInputable;
 				if(input != null && input.ActiveInput == true) {
 					input.OnMsgProc(hWnd, msg, wParam, lParam, ref noFurtherProcessing);
-				}
-				if(noFurtherProcessing) {
-					break;
 				}
 			}
 			return IntPtr.Zero;

@@ -42,8 +42,10 @@ namespace Engine
 
 		public void Create(ExtendedMaterial mat, string folder)
 		{
-			// The type is reset first, so a second Create call never keeps the result of an
-			// earlier material.
+			// The type is reset and the texture released first, so a second Create call never keeps
+			// the result of an earlier material.
+			Dispose();
+			this.texID = null;
 			Type = Opaque;
 			this.d3dMaterial = mat.Material3D;
 			// для водительских очков вырубаем подсветку

@@ -259,7 +259,7 @@ namespace Engine
 			
 				// Discard lets the driver hand back a fresh buffer, so this write does not wait
 				// for the GPU to finish the previous frame's points.
-				GraphicsStream data = vertexBuffer.Lock(0, 0, LockFlags.NoOverwrite | LockFlags.Discard);
+				GraphicsStream data = vertexBuffer.Lock(0, 0, LockFlags.Discard);
 				data.Write(verticies);
 				vertexBuffer.Unlock();
 				
@@ -282,6 +282,16 @@ namespace Engine
 				device.DrawPrimitives(PrimitiveType.PointList, 0, i2);
 			}
 		}
+		/// <summary>
+		/// Releases the vertex buffer and the texture, which the emitter alone holds.
+		/// </summary>
+		public override void Dispose()
+		{
+			base.Dispose();
+			OnLostDevice();
+			material.Dispose();
+		}
+
 		#region IDeviceDepended Members
 		public void OnCreateDevice(Device device, SurfaceDescription backBufferDescription)
 		{

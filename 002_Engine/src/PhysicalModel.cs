@@ -319,9 +319,12 @@ namespace Engine
             // Indices are read as 16-bit values, three per face, so the mesh must use a 16-bit
             // index buffer.
             short[] indices = ib.Lock(0, typeof(short), LockFlags.None, clonedMesh.NumberFaces * 3) as short[];
+            ib.Unlock();
 
             // Creates triangle mesh geom
             geom = new TriMesh(vertexPositions, indices);
+            // The geom has its own copy of the positions and indices, so the clone can go.
+            clonedMesh.Dispose();
 
             // Creates ODE body
             body = new Body(GameWorld.Instance().OdeWorld);
@@ -499,6 +502,9 @@ namespace Engine
             {
                 this.DisposePhysical();
             }
+            // The model owns its sounds, and the setters dispose the ones they replace.
+            CollisionSound = null;
+            SlideSound = null;
         }
 
         // Implements IDynamic

@@ -275,13 +275,14 @@ namespace Engine
 
         private void UpdateVerticalScrollEffect(double time, float dT)
         {
-            // Uses the same horizontal distance as the horizontal scroll.
-            float maxX = ResourceCenter.Instance().ScreenSize.Width * 0.5f + DstRect.Width;
+            // Half the screen plus the panel height, so a panel moved this far from its centre
+            // position is fully off-screen.
+            float maxY = ResourceCenter.Instance().ScreenSize.Height * 0.5f + DstRect.Height;
 
             if (Status == InStatus)
             {
                 // ->top
-                Position = new Point(DstRect.X, (int)(DstPosition.Y - maxX - maxX * Math.Cos(0.5 * Math.PI + effectTime * Speed)));
+                Position = new Point(DstRect.X, (int)(DstPosition.Y - maxY - maxY * Math.Cos(0.5 * Math.PI + effectTime * Speed)));
                 if (effectTime * Speed > 0.5 * Math.PI)
                 {
                     // Already appear
@@ -291,7 +292,7 @@ namespace Engine
             if (Status == OutStatus)
             {
                 // top->bottom
-                Position = new Point(DstRect.X, (int)(DstPosition.Y + maxX * (1.0 + Math.Cos(Math.PI + effectTime * Speed))));
+                Position = new Point(DstRect.X, (int)(DstPosition.Y + maxY * (1.0 + Math.Cos(Math.PI + effectTime * Speed))));
                 if (effectTime * Speed > 0.5 * Math.PI)
                 {
                     // Already disappear

@@ -320,10 +320,10 @@ namespace Engine
             // dispose of mesh objects
             foreach (MeshID id in new ArrayList(meshCache.Keys))
             {
-                // One call only lowers the user count; an ID with several users is left in the
-                // cache and is then dropped by the Clear below without its resource being
-                // disposed.
-                DisposeMesh(id);
+                // One call only lowers the user count, so it is repeated until the resource is
+                // disposed and its entry gone.
+                while (meshCache[id] != null)
+                    DisposeMesh(id);
             }
             meshCache.Clear();
 
@@ -334,7 +334,8 @@ namespace Engine
             // dispose of texture objects
             foreach (TextureID id in new ArrayList(textureCache.Keys))
             {
-                DisposeTexture(id);
+                while (textureCache[id] != null)
+                    DisposeTexture(id);
             }
             textureCache.Clear();
 
@@ -345,7 +346,8 @@ namespace Engine
             // dispose fonts
             foreach (FontID id in new ArrayList(fontCache.Keys))
             {
-                DisposeFont(id);
+                while (fontCache[id] != null)
+                    DisposeFont(id);
             }
             fontCache.Clear();
 
@@ -356,9 +358,16 @@ namespace Engine
             // dispose of effects
             foreach(EffectID id in new ArrayList(effectCache.Keys))
             {
-                DisposeEffect(id);
+                while (effectCache[id] != null)
+                    DisposeEffect(id);
             }
             effectCache.Clear();
+
+            // the sprite and the sound device
+            if (sprite != null)
+                sprite.Dispose();
+            if (directSoundDevice != null)
+                directSoundDevice.Dispose();
 
         }
         #endregion

@@ -157,9 +157,9 @@ namespace Engine
             if (soundBuffer3D != null)
             {
                 // With deferred 3D settings, the positions written in Update take effect only when
-                // the listener commits them.
+                // the listener commits them. A reload keeps following the source, if there is one.
                 soundBuffer3D.Deferred = true;
-                soundBuffer3D.Mode = Mode3D.Disable;
+                soundBuffer3D.Mode = source == null ? Mode3D.Disable : Mode3D.Normal;
             }
        }
 
@@ -192,6 +192,8 @@ namespace Engine
             {
                 if (RestoreBuffer())
                 {
+                    // The lost buffers are released before the file is loaded into new ones.
+                    Dispose();
                     LoadFromFile();
                     soundBuffer.SetCurrentPosition(0);
                 }

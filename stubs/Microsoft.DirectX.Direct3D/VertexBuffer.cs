@@ -79,6 +79,10 @@ namespace Microsoft.DirectX.Direct3D
             Array.Copy(indices, first, result, 0, Math.Max(0, Math.Min(count, indices.Length - first)));
             return result;
         }
+
+        public void Unlock()
+        {
+        }
     }
 
     public static class Geometry
