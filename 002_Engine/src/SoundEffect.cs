@@ -129,14 +129,14 @@ namespace Engine
             desc.ControlFrequency = true;
             desc.ControlVolume = true;
 
-            // stop the previous buffer if exists
+            // stop and release the previous buffers if they exist
             if(null != soundBuffer)
             {
                 soundBuffer.Stop();
                 soundBuffer.SetCurrentPosition(0);
+                Dispose();
             }  
-            // A creation failure is swallowed, and the fields keep their earlier values, which are
-            // null on first load.
+            // A creation failure is swallowed and leaves the fields null.
             try
             {
             // create a new sound buffer
@@ -192,8 +192,6 @@ namespace Engine
             {
                 if (RestoreBuffer())
                 {
-                    // The lost buffers are released before the file is loaded into new ones.
-                    Dispose();
                     LoadFromFile();
                     soundBuffer.SetCurrentPosition(0);
                 }
