@@ -269,7 +269,7 @@ namespace Engine {
 		}
 		
 		public void Render2D(uint materialsType) {
-			ResourceCenter.Instance().Sptite.Begin(SpriteFlags.None);
+			ResourceCenter.Instance().Sprite.Begin(SpriteFlags.None);
 			// The "_menu_tlo" object is drawn first so every other sprite lands on top of it.
 			if(GetObject2D("_menu_tlo") != null) {
 				GetObject2D("_menu_tlo").Render(device, 0.0f, materialsType);
@@ -281,7 +281,7 @@ namespace Engine {
 						ren.Render(device, 0.0f, materialsType);
 				}
 			}
-			ResourceCenter.Instance().Sptite.End();
+			ResourceCenter.Instance().Sprite.End();
 		}
 		
 		public void Update(double time, float dT) {

@@ -60,8 +60,8 @@ namespace Engine {
 		
 		public override void Render(Microsoft.DirectX.Direct3D.Device device, float range, uint materialsType) {
 			if(!Visible) return;
-			ResourceCenter.Instance().Sptite.Transform = Matrix;
-			ResourceCenter.Instance().Sptite.Draw((Microsoft.DirectX.Direct3D.Texture)ResourceCenter.Instance().GetTexture(texID), SrcRect, Vector3.Empty, Vector3.Empty, Color);
+			ResourceCenter.Instance().Sprite.Transform = Matrix;
+			ResourceCenter.Instance().Sprite.Draw((Microsoft.DirectX.Direct3D.Texture)ResourceCenter.Instance().GetTexture(texID), SrcRect, Vector3.Empty, Vector3.Empty, Color);
 			
 			foreach(Object2D child in children.Values) {
 				child.Render(device, range, materialsType);

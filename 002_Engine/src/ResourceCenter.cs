@@ -54,7 +54,7 @@ namespace Engine
         public DXDevice Device { get { return device; } }
         public Microsoft.DirectX.DirectSound.Device DirectSoundDevice { get { return directSoundDevice; } }
         public Size ScreenSize { get { return screenSize; } }
-        public Sprite Sptite { get { return sprite; } }
+        public Sprite Sprite { get { return sprite; } }
 
         /// <summary>
         /// Keys are the ID objects returned to callers; each value is the live resource or null,

@@ -46,9 +46,9 @@ namespace Engine
 			if (!Visible)
 				return;
 
-			ResourceCenter.Instance().Sptite.Transform = Matrix;
+			ResourceCenter.Instance().Sprite.Transform = Matrix;
 			// A text given no size is not clipped, so it shows whole from its position.
-			ResourceCenter.Instance().GetFont(fontID).DrawText(ResourceCenter.Instance().Sptite, text,
+			ResourceCenter.Instance().GetFont(fontID).DrawText(ResourceCenter.Instance().Sprite, text,
 				new Rectangle(0, 0, Size.Width, Size.Height),
 				Size.IsEmpty ? format | DrawTextFormat.NoClip : format, Color);
 
