@@ -154,10 +154,10 @@ namespace Engine {
 			}
 			
 			
-			Vector3 vecTolole = currDestPoint - Translate;
+			Vector3 vecToDest = currDestPoint - Translate;
 			// The capture radius grows with relative speed so a fast car switches target early;
 			// e.g. velocityRelative 1 gives 6.5 + 1.5 = 8 units.
-			if(vecTolole.Length() <= pointRadius * velocityRelative + 1.5f || (isTargetingBack && targetDuration > maxTargetDuration)) {
+			if(vecToDest.Length() <= pointRadius * velocityRelative + 1.5f || (isTargetingBack && targetDuration > maxTargetDuration)) {
 				currPoint++;
 				if(currPoint > track.GetNumNodes("/track/point")) {
 					currPoint = 1;
@@ -181,17 +181,17 @@ namespace Engine {
 			}
 			// The aim point slides toward the next checkpoint as the current one nears, e.g.
 			// Smooth 1 at distance 2 moves it a quarter of the way.
-			Vector3 newPoint = currDestPoint + (nextDestPoint - currDestPoint) * (Smooth / vecTolole.LengthSq());
+			Vector3 newPoint = currDestPoint + (nextDestPoint - currDestPoint) * (Smooth / vecToDest.LengthSq());
 			float nextPointAngle = CalculateAngle(nextDestPoint);
-			float point = CalculateAngle(newPoint);
+			float newPointAngle = CalculateAngle(newPoint);
 			
 			switch(State) {
 			case CarAIState.Race:
-				WheelDestinationAngle = point;
+				WheelDestinationAngle = newPointAngle;
 				break;
 			case CarAIState.Back:
 				// Reversing steers against the forward direction, at reduced strength.
-				WheelDestinationAngle = 0.7f * (-point);
+				WheelDestinationAngle = 0.7f * (-newPointAngle);
 				break;
 			case CarAIState.Round:
 				// Keeps the current turning side, with a fixed small lock.
@@ -210,10 +210,10 @@ namespace Engine {
 			case CarAIState.Race:
 			case CarAIState.Round:
 				WheelVelocity = maxWheelSpeed * Speed;
-				if(vecTolole.Length() < distInfluence) {
+				if(vecToDest.Length() < distInfluence) {
 					// The angle between the aim and next checkpoint is wrapped into -pi..pi, so
 					// the slowdown is based on the real bend, not a 2*pi jump.
-					float diff = point - nextPointAngle;
+					float diff = newPointAngle - nextPointAngle;
 					if(diff > Math.PI) {
 						diff -= (float)(2 * Math.PI);
 					}
@@ -224,7 +224,7 @@ namespace Engine {
 					// Slowdown grows as the point nears and the bend sharpens; e.g. 12.5 units out
 					// with a pi/2 bend gives infl 0.5, times Safe 10 is capped at 0.85, leaving
 					// 15% speed.
-					float infl = (1f - vecTolole.Length() / distInfluence) * (2 * diff / (float)Math.PI);
+					float infl = (1f - vecToDest.Length() / distInfluence) * (2 * diff / (float)Math.PI);
 					WheelVelocity *= (1 - Math.Min(infl * Safe, 0.85f));
 				}
 				break;

@@ -34,7 +34,7 @@ namespace Engine
 		/// <summary>размеры эмиттера</summary>
 		private Vector3			emiterSize;
 		private Vector3			startVelocity;
-		private Vector3			startVemocityMargin;
+		private Vector3			startVelocityMargin;
 		private Vector3			gravity;
 		private Vector3			friction;
 		private Vector3			noise;
@@ -59,8 +59,8 @@ namespace Engine
 		}
 		public Vector3 StartVelocityMargin
 		{
-			get{ return startVemocityMargin; }
-			set{ startVemocityMargin = value; }
+			get{ return startVelocityMargin; }
+			set{ startVelocityMargin = value; }
 		}
 		public Vector3 Gravity
 		{
