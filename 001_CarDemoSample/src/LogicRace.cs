@@ -12,7 +12,7 @@ namespace CarDemoSample
     private const int maxOpponents = 3;
 
     private Engine.XmlConfig config;
-    private int tmpCounter;
+    private int frameCounter;
     private bool racingInProgress;
     private Engine.CarInputable car;
     private Engine.Text2D timerText;
@@ -70,7 +70,7 @@ namespace CarDemoSample
     /// marks a boundary the opponent has not reached yet.
     /// </summary>
     private float[,] opponentsTimes = new float[totalLap + 1, maxOpponents];
-    private bool wrongWayLastTimieOk = true;
+    private bool wrongWayLastTimeOk = true;
     private bool raceMenuOn = false;
 
     public LogicRace()
@@ -88,8 +88,8 @@ namespace CarDemoSample
       LevelBuilder level = new LevelBuilder(config, objects2D, objects3D);
 
       level.CreateModels();
-      level.CreateLine("start").Contacted += new EventHandler(StartContectedEventHandler);
-      level.CreateLine("midpoint").Contacted += new EventHandler(MidPointContectedEventHandler);
+      level.CreateLine("start").Contacted += new EventHandler(StartContactedEventHandler);
+      level.CreateLine("midpoint").Contacted += new EventHandler(MidPointContactedEventHandler);
 
       car = new Engine.CarInputable("car");
       car.Create(LevelBuilder.CarSpecFile(carNumber), graphicsDetails);
@@ -142,7 +142,7 @@ namespace CarDemoSample
 
       world.CurrentCamera = car;
       world.IsPause = false;
-      RestarRace();
+      RestartRace();
     }
 
     private static Engine.CarAI GetOpponent(int opponentNumber)
@@ -200,7 +200,7 @@ namespace CarDemoSample
       }
     }
 
-    public void RestarRace()
+    public void RestartRace()
     {
       racingInProgress = true;
       car.ActiveInput = false;
@@ -227,7 +227,7 @@ namespace CarDemoSample
       lapText.Text = "0/" + totalLap;
       startCounter = 3;
       wrongWayDuration = 0f;
-      wrongWayLastTimieOk = true;
+      wrongWayLastTimeOk = true;
 
       Engine.ResourceCenter resources = Engine.ResourceCenter.Instance();
       resources.Device.ShowCursor(false);
@@ -238,7 +238,7 @@ namespace CarDemoSample
       DeactivatedCounterEventHandler(null, EventArgs.Empty);
     }
 
-    private void StartContectedEventHandler(object sender, EventArgs e)
+    private void StartContactedEventHandler(object sender, EventArgs e)
     {
       Engine.Object3D root = sender as Engine.Object3D;
       while (root.Parent != null)
@@ -322,7 +322,7 @@ namespace CarDemoSample
       return position;
     }
 
-    private void MidPointContectedEventHandler(object sender, EventArgs e)
+    private void MidPointContactedEventHandler(object sender, EventArgs e)
     {
       Engine.Object3D root = sender as Engine.Object3D;
       while (root.Parent != null)
@@ -330,7 +330,7 @@ namespace CarDemoSample
 
       // The lap timer is re-armed only at the midpoint while driving the right way, so touching
       // the start line twice without going round does not count a lap.
-      if (root == car && !timerState && wrongWayLastTimieOk)
+      if (root == car && !timerState && wrongWayLastTimeOk)
         timerState = true;
     }
 
@@ -589,7 +589,7 @@ namespace CarDemoSample
     public override void Update(double time, float dT)
     {
       currTime += dT;
-      if (!wrongWayLastTimieOk)
+      if (!wrongWayLastTimeOk)
         wrongWayDuration += dT;
 
       Engine.ResourceCenter.Instance().Device.ShowCursor(false);
@@ -597,7 +597,7 @@ namespace CarDemoSample
       // The wrong-way test runs every tenth frame; points within about 5.2 units (squared distance
       // 27) are checked, and the first match decides whether the car heads along the stored track
       // direction.
-      if (tmpCounter % 10 == 0)
+      if (frameCounter % 10 == 0)
       {
         for (int i = 0; i < trackPoints.GetLength(0); i++)
         {
@@ -606,11 +606,11 @@ namespace CarDemoSample
             if (Vector3.Dot(trackPoints[i, 1], car.Direction) > 0f)
             {
               wrongWayDuration = 0f;
-              wrongWayLastTimieOk = true;
+              wrongWayLastTimeOk = true;
             }
             else
             {
-              wrongWayLastTimieOk = false;
+              wrongWayLastTimeOk = false;
             }
             break;
           }
@@ -631,7 +631,7 @@ namespace CarDemoSample
 
       // Text and fades update every other frame, so lap and position readouts fade from 255 to 0
       // over about 510 frames.
-      if (++tmpCounter % 2 == 0)
+      if (++frameCounter % 2 == 0)
       {
         if (startTime != 0d)
         {

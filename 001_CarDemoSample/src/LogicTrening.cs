@@ -24,7 +24,7 @@ namespace CarDemoSample
 
 		XmlConfig config;
 
-		private int tmpCounter			= 0;
+		private int frameCounter		= 0;
 		private CarInputable car;
 
 		/// <summary>
@@ -57,7 +57,7 @@ namespace CarDemoSample
 		private double lastTime			= 0;
 
 		#region WrongWay
-		private bool wrongWayLastTimieOk= true;
+		private bool wrongWayLastTimeOk	= true;
 		private float wrongWayDuration	= 0;
 		private Vector3[,] trackPoints;
 		private Text2D wrongWay;
@@ -113,8 +113,8 @@ namespace CarDemoSample
 			LevelBuilder level	= new LevelBuilder(config, objects2D, objects3D);
 
 			level.CreateModels();
-			level.CreateLine("start").Contacted		+= new EventHandler(StartContectedEventHandler);
-			level.CreateLine("midpoint").Contacted	+= new EventHandler(MidPointContectedEventHandler);
+			level.CreateLine("start").Contacted		+= new EventHandler(StartContactedEventHandler);
+			level.CreateLine("midpoint").Contacted	+= new EventHandler(MidPointContactedEventHandler);
 
 			car					= new CarInputable("car");
 			car.Create(LevelBuilder.CarSpecFile(carNumber), CarDemo.GameOptions.GetInt("/options/graphics", 10));
@@ -162,19 +162,19 @@ namespace CarDemoSample
 		}
 		#endregion
 
-		#region StartContectedEventHandler
+		#region StartContactedEventHandler
 		/// <summary>
 		/// Crossing the start ends a lap only once the midpoint was touched first, so driving back
 		/// and forth over the line never counts as a lap.
 		/// </summary>
-		private void StartContectedEventHandler(object sender, EventArgs e)
+		private void StartContactedEventHandler(object sender, EventArgs e)
 		{
 			if (timerState == true)
 				ResetTimer();
 		}
 		#endregion
-		#region MidPointContectedEventHandler
-		private void MidPointContectedEventHandler(object sender, EventArgs e)
+		#region MidPointContactedEventHandler
+		private void MidPointContactedEventHandler(object sender, EventArgs e)
 		{
 			if (timerState == false)
 			{
@@ -200,8 +200,8 @@ namespace CarDemoSample
 				lastText.Color	= Color.FromArgb(255, lastText.Color.R, lastText.Color.G, lastText.Color.B);
 				lastDesc.Color	= Color.FromArgb(255, lastDesc.Color.R, lastDesc.Color.G, lastDesc.Color.B);
 				
-				// While bestTime is still 0, no lap can be smaller, so best and record are only
-				// set if some other code seeds bestTime.
+				// Create seeds bestTime with double.MaxValue, so the first full lap is always the
+				// best.
 				if (lastTime < bestTime)
 				{
 					bestTime		= lastTime;
@@ -315,7 +315,7 @@ namespace CarDemoSample
 			currTime			+= dT;
 
 			#region WrongWay
-			if (wrongWayLastTimieOk == false)
+			if (wrongWayLastTimeOk == false)
 			{
 				wrongWayDuration	+= dT;
 			}
@@ -325,7 +325,7 @@ namespace CarDemoSample
 
 			// The track-point search runs on every 10th frame only, to save work. The warning time
 			// still grows every frame.
-			if (tmpCounter % 10 == 0)
+			if (frameCounter % 10 == 0)
 			{
 				#region WrongWay
 				// trackPoints is [n,2]: column 0 is a position and column 1 is the forward
@@ -341,10 +341,10 @@ namespace CarDemoSample
 						if (Vector3.Dot(trackPoints[i,1], car.Direction) > 0)
 						{
 							wrongWayDuration			= 0;
-							wrongWayLastTimieOk			= true;
+							wrongWayLastTimeOk			= true;
 							break;
 						}
-						wrongWayLastTimieOk				= false;
+						wrongWayLastTimeOk				= false;
 						break;
 					}
 				}
@@ -361,9 +361,9 @@ namespace CarDemoSample
 				wrongWay.Color			= Color.FromArgb(  0, 255, 255, 255);
 			}
 
-			// The counter is increased here, after the test at 221, so both gates read the same
-			// sequence of frames. Texts refresh on every 2nd frame.
-			if (++tmpCounter % 2 == 0)
+			// The counter is increased here, after the wrong-way test above, so both gates read
+			// the same sequence of frames. Texts refresh on every 2nd frame.
+			if (++frameCounter % 2 == 0)
 			{
 				if (startTime != 0)
 				{

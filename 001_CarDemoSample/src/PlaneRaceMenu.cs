@@ -70,7 +70,7 @@ namespace CarDemoSample
 		#region RestartClickedEventHandler
 		private void RestartClickedEventHandler(object sender, EventArgs e)
 		{
-			(GameWorld.Instance().CurrentLogic as LogicRace).RestarRace();
+			(GameWorld.Instance().CurrentLogic as LogicRace).RestartRace();
 			Resume();
 		}
 		#endregion

@@ -118,7 +118,7 @@ namespace CarDemoSample
 		{
 			if (Location == "")
 			{
-				(GameWorld.Instance().CurrentLogic as LogicRace).RestarRace();
+				(GameWorld.Instance().CurrentLogic as LogicRace).RestartRace();
 				Hide();
 				return;
 			}
