@@ -159,17 +159,17 @@ namespace CarDemoSample
 
 			Button2D button;
 
-			// Here x is the vertical start and y the row spacing: row i sits at 85 + 50*i, so the
-			// sixth row is at 335. Every button is shifted d pixels left of centre.
-			int x = 85;
-			int y = 50;
+			// Row i sits at top + spacing*i = 85 + 50*i, so the sixth row is at 335. Every button
+			// is shifted d pixels left of centre.
+			int top = 85;
+			int spacing = 50;
 			int i = 0;
 			int d = 24;
 
 			// race
 			button = new Button2D( "race", "data\\gui\\BT_race.dds" );
 			button.Size = new Size( (int)( button.Size.Width * k ), (int)( button.Size.Height * k ) );
-			button.Position = new Point( (int)( ( this.Size.Width - button.Size.Width ) * 0.5f ) - d, x + y * i++ );
+			button.Position = new Point( (int)( ( this.Size.Width - button.Size.Width ) * 0.5f ) - d, top + spacing * i++ );
 			button.SoundOver = new SoundEffect( "data\\sound\\buttonover.wav" );
 			button.SoundClick = new SoundEffect( "data\\sound\\buttonclick.wav" );
 			this.AddChild( button );
@@ -177,7 +177,7 @@ namespace CarDemoSample
 			// training
 			button = new Button2D( "trening", "data\\gui\\BT_training.dds" );
 			button.Size = new Size( (int)( button.Size.Width * k ), (int)( button.Size.Height * k ) );
-			button.Position = new Point( (int)( ( this.Size.Width - button.Size.Width ) * 0.5f ) - d, x + y * i++ );
+			button.Position = new Point( (int)( ( this.Size.Width - button.Size.Width ) * 0.5f ) - d, top + spacing * i++ );
 			button.SoundOver = new SoundEffect( "data\\sound\\buttonover.wav" );
 			button.SoundClick = new SoundEffect( "data\\sound\\buttonclick.wav" );
 			this.AddChild( button );
@@ -186,7 +186,7 @@ namespace CarDemoSample
 			// options
 			button = new Button2D( "options", "data\\gui\\BT_options.dds" );
 			button.Size = new Size( (int)( button.Size.Width * k ), (int)( button.Size.Height * k ) );
-			button.Position = new Point( (int)( ( this.Size.Width - button.Size.Width ) * 0.5f ) - d, x + y * i++ );
+			button.Position = new Point( (int)( ( this.Size.Width - button.Size.Width ) * 0.5f ) - d, top + spacing * i++ );
 			button.SoundOver = new SoundEffect( "data\\sound\\buttonover.wav" );
 			button.SoundClick = new SoundEffect( "data\\sound\\buttonclick.wav" );
 			this.AddChild( button );
@@ -195,7 +195,7 @@ namespace CarDemoSample
 			// help
 			button = new Button2D( "help", "data\\gui\\BT_help.dds" );
 			button.Size = new Size( (int)( button.Size.Width * k ), (int)( button.Size.Height * k ) );
-			button.Position = new Point( (int)( ( this.Size.Width - button.Size.Width ) * 0.5f ) - d, x + y * i++ );
+			button.Position = new Point( (int)( ( this.Size.Width - button.Size.Width ) * 0.5f ) - d, top + spacing * i++ );
 			button.SoundOver = new SoundEffect( "data\\sound\\buttonover.wav" );
 			button.SoundClick = new SoundEffect( "data\\sound\\buttonclick.wav" );
 			this.AddChild( button );
@@ -204,7 +204,7 @@ namespace CarDemoSample
 			// credits
 			button = new Button2D( "credits", "data\\gui\\BT_credits.dds" );
 			button.Size = new Size( (int)( button.Size.Width * k ), (int)( button.Size.Height * k ) );
-			button.Position = new Point( (int)( ( this.Size.Width - button.Size.Width ) * 0.5f ) - d, x + y * i++ );
+			button.Position = new Point( (int)( ( this.Size.Width - button.Size.Width ) * 0.5f ) - d, top + spacing * i++ );
 			button.SoundOver = new SoundEffect( "data\\sound\\buttonover.wav" );
 			button.SoundClick = new SoundEffect( "data\\sound\\buttonclick.wav" );
 			this.AddChild( button );
@@ -213,7 +213,7 @@ namespace CarDemoSample
 			// exit
 			button = new Button2D( "exit", "data\\gui\\BT_exit.dds" );
 			button.Size = new Size( (int)( button.Size.Width * k ), (int)( button.Size.Height * k ) );
-			button.Position = new Point( (int)( ( this.Size.Width - button.Size.Width ) * 0.5f ) - d, x + y * i++ );
+			button.Position = new Point( (int)( ( this.Size.Width - button.Size.Width ) * 0.5f ) - d, top + spacing * i++ );
 			button.SoundOver = new SoundEffect( "data\\sound\\buttonover.wav" );
 			button.SoundClick = new SoundEffect( "data\\sound\\buttonclick.wav" );
 			this.AddChild( button );
@@ -224,7 +224,7 @@ namespace CarDemoSample
 			button.Size = new Size( (int)( button.Size.Width * k ), (int)( button.Size.Height * k ) );
 			// The resume button is the seventh row with 20 extra pixels of gap: 20 + 85 + 50*6 =
 			// 405.
-			button.Position = new Point( (int)( ( this.Size.Width - button.Size.Width ) * 0.5f ) - d, 20 + x + y * i++ );
+			button.Position = new Point( (int)( ( this.Size.Width - button.Size.Width ) * 0.5f ) - d, 20 + top + spacing * i++ );
 			button.SoundOver = new SoundEffect( "data\\sound\\buttonover.wav" );
 			button.SoundClick = new SoundEffect( "data\\sound\\buttonclick.wav" );
 			this.AddChild( button );
