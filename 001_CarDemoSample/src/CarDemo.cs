@@ -461,7 +461,7 @@ namespace CarDemoSample
                 // decibel: 10 gives 0 (full level), 5 gives -2500, 0 gives -5000. A setting above
                 // 10 would give a positive value, which is outside the buffer's allowed volume
                 // range.
-                musicBackground.Volume = (int)((float)-5000 * (1.0f - GameOptions.GetInt("/options/music") * 0.1f));
+                musicBackground.Volume = (int)(-5000 * (1.0f - GameOptions.GetInt("/options/music") * 0.1f));
                 musicBackground.Play(0, BufferPlayFlags.Looping);
             }
 

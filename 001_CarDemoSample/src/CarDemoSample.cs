@@ -485,7 +485,7 @@ namespace CarDemoSample
 				// it on a 0..1 scale, one tenth per step, so level 3 gives 0.3. Both the current
 				// and the target effects volume are set, so the change is heard at once.
 				CarDemo.GameOptions.SetInt( "/options/sound", CarDemo.GameOptions.GetInt( "/options/sound" ) - 1 );
-				( GameWorld.Instance() as GameWorld ).SoundEffectsVolume = ( GameWorld.Instance() as GameWorld ).SoundEffectsDestVolume = CarDemo.GameOptions.GetInt( "/options/sound" ) * 0.1f;
+				GameWorld.Instance().SoundEffectsVolume = GameWorld.Instance().SoundEffectsDestVolume = CarDemo.GameOptions.GetInt( "/options/sound" ) * 0.1f;
 			}
 			UpdateSoundBar();
 		}
@@ -498,7 +498,7 @@ namespace CarDemoSample
 				// The upper bound of 10 matches the ten bar segments. A stored value above 10 is
 				// never reduced here; it just lights all ten segments.
 				CarDemo.GameOptions.SetInt( "/options/sound", CarDemo.GameOptions.GetInt( "/options/sound" ) + 1 );
-				( GameWorld.Instance() as GameWorld ).SoundEffectsVolume = ( GameWorld.Instance() as GameWorld ).SoundEffectsDestVolume = CarDemo.GameOptions.GetInt( "/options/sound" ) * 0.1f;
+				GameWorld.Instance().SoundEffectsVolume = GameWorld.Instance().SoundEffectsDestVolume = CarDemo.GameOptions.GetInt( "/options/sound" ) * 0.1f;
 			}
 			UpdateSoundBar();
 		}

@@ -236,35 +236,35 @@ namespace CarDemoSample
 		{
 			if (CarDemo.GameDefinition.GetInt("/game/cars/car1/enable") == 0)
 			{
-				((GetChild("1") as Button2D)).State	= Util.ButtonState.Disabled;
+				(GetChild("1") as Button2D).State	= Util.ButtonState.Disabled;
 			}
 			else
 			{
-				((GetChild("1") as Button2D)).State	= Util.ButtonState.Normal;
+				(GetChild("1") as Button2D).State	= Util.ButtonState.Normal;
 			}
 			if (CarDemo.GameDefinition.GetInt("/game/cars/car2/enable") == 0)
 			{
-				((GetChild("2") as Button2D)).State	= Util.ButtonState.Disabled;
+				(GetChild("2") as Button2D).State	= Util.ButtonState.Disabled;
 			}
 			else
 			{
-				((GetChild("2") as Button2D)).State	= Util.ButtonState.Normal;
+				(GetChild("2") as Button2D).State	= Util.ButtonState.Normal;
 			}
 			if (CarDemo.GameDefinition.GetInt("/game/cars/car3/enable") == 0)
 			{
-				((GetChild("3") as Button2D)).State	= Util.ButtonState.Disabled;
+				(GetChild("3") as Button2D).State	= Util.ButtonState.Disabled;
 			}
 			else
 			{
-				((GetChild("3") as Button2D)).State	= Util.ButtonState.Normal;
+				(GetChild("3") as Button2D).State	= Util.ButtonState.Normal;
 			}
 			if (CarDemo.GameDefinition.GetInt("/game/cars/car4/enable") == 0)
 			{
-				((GetChild("4") as Button2D)).State	= Util.ButtonState.Disabled;
+				(GetChild("4") as Button2D).State	= Util.ButtonState.Disabled;
 			}
 			else
 			{
-				((GetChild("4") as Button2D)).State	= Util.ButtonState.Normal;
+				(GetChild("4") as Button2D).State	= Util.ButtonState.Normal;
 			}
 		}
 		#endregion 

@@ -413,7 +413,7 @@ namespace Engine
 					}
 
 					// Starts on the middle mesh, index 5 of 11, which matches a steer angle of 0.
-					driver.MeshID = driverMeshes[(int)(driverMeshes.Length / 2)];
+					driver.MeshID = driverMeshes[driverMeshes.Length / 2];
 				}
 			}
 		}

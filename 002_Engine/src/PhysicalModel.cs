@@ -306,8 +306,7 @@ namespace Engine
                 MeshFlags.Managed,
                 VertexFormats.Position | VertexFormats.Normal | VertexFormats.Texture1,
                 ResourceCenter.Instance().GetMesh(meshID).Device);
-            CustomVertex.PositionNormalTextured[] vertices = null;
-            vertices = clonedMesh.LockVertexBuffer(typeof(CustomVertex.PositionNormalTextured), LockFlags.None, clonedMesh.NumberVertices) as CustomVertex.PositionNormalTextured[];
+            CustomVertex.PositionNormalTextured[] vertices = clonedMesh.LockVertexBuffer(typeof(CustomVertex.PositionNormalTextured), LockFlags.None, clonedMesh.NumberVertices) as CustomVertex.PositionNormalTextured[];
             Vector3[] vertexPositions = new Vector3[vertices.Length];
             for (int i = 0; i < vertices.Length; i++)
             {

@@ -196,7 +196,7 @@ namespace Engine
             if (Status == InStatus)
             {
                 // Fades in
-                Color = Color.FromArgb((int)Math.Min(255, 255.0 * Math.Sin((double)(effectTime * Speed))), Color.R, Color.G, Color.B);
+                Color = Color.FromArgb((int)Math.Min(255, 255.0 * Math.Sin(effectTime * Speed)), Color.R, Color.G, Color.B);
 
                 if (effectTime * Speed > 0.5 * Math.PI)
                 {
@@ -209,7 +209,7 @@ namespace Engine
             if (Status == OutStatus)
             {
                 // Fades out
-                Color = Color.FromArgb((int)Math.Max(0, 255.0 * Math.Cos((double)(effectTime * Speed))), Color.R, Color.G, Color.B);
+                Color = Color.FromArgb((int)Math.Max(0, 255.0 * Math.Cos(effectTime * Speed)), Color.R, Color.G, Color.B);
 
                 if (effectTime * Speed > 0.5 * Math.PI)
                 {
@@ -226,7 +226,7 @@ namespace Engine
             if (Status == InStatus)
             {
                 // Angle = -PI~0
-                Angle = -(float)Math.PI + (float)(Math.PI * Math.Sin((double)(effectTime * Speed)));
+                Angle = -(float)Math.PI + (float)(Math.PI * Math.Sin(effectTime * Speed));
                 if (effectTime * Speed > 0.5 * Math.PI)
                 {
                     // Already appear
